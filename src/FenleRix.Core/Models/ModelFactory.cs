@@ -1,0 +1,27 @@
+using System.IO;
+using System.Xml.Serialization;
+
+namespace FenleRix.Models
+{
+    public static class ModelFactory<T> where T : class
+    {
+        /// <summary>
+        /// Reads &lt;folder&gt;/&lt;name&gt;.xml from the first folder that has it; null when none has it.
+        /// </summary>
+        public static T CreateModel(string name, string[] folders)
+        {
+            foreach (string folder in folders)
+            {
+                string file = Path.Combine(folder, name + ".xml");
+                if (File.Exists(file))
+                {
+                    using (FileStream stream = File.OpenRead(file))
+                    {
+                        return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+                    }
+                }
+            }
+            return null;
+        }
+    }
+}
