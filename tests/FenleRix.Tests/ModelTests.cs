@@ -39,11 +39,17 @@ namespace FenleRix.Tests
                 DeviceViewModel model = new DeviceViewModel(DeviceId);
                 Feature(model.Device, 0x2201).Parameters.Single(p => p.Name == "sensor").Value = "2400";
                 Feature(model.Device, 0x1B04).ControlIds.Single(c => c.Id == 0x0053).Task = new Task { TaskId = 20, Keystroke = "Ctrl+C" };
+                Feature(model.Device, 0x6501).Gestures.Single(g => g.Id == 45).Invert = true;
+                Feature(model.Device, 0x6501).Gestures.Single(g => g.Id == 46).Value = 8;
+                Feature(model.Device, 0x6501).Gestures.First(g => g.Cid == 0x00C3).Task = 14;
                 DeviceFactory.SerializeDevice(model.Device);
 
                 DeviceViewModel reloaded = new DeviceViewModel(DeviceId);
                 Assert.Equal("2400", Feature(reloaded.Device, 0x2201).Parameters.Single(p => p.Name == "sensor").Value);
                 Assert.Equal("Ctrl+C", Feature(reloaded.Device, 0x1B04).ControlIds.Single(c => c.Id == 0x0053).Task.Keystroke);
+                Assert.True(Feature(reloaded.Device, 0x6501).Gestures.Single(g => g.Id == 45).Invert);
+                Assert.Equal(8, Feature(reloaded.Device, 0x6501).Gestures.Single(g => g.Id == 46).Value);
+                Assert.Equal(14, Feature(reloaded.Device, 0x6501).Gestures.First(g => g.Cid == 0x00C3).Task);
                 Assert.Equal("4000", Feature(reloaded.Device, 0x2201).Parameters.Single().OptionalAttributes.Single(a => a.Name == "maxDPI").Value);
 
                 // Restore defaults assigns DefaultDevice to Device: it must be the packed values, in a new instance.

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FenleRix
+{
+    public partial class App : Application
+    {
+    }
+}
