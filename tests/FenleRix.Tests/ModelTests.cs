@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FenleRix.Models;
@@ -23,10 +24,10 @@ namespace FenleRix.Tests
             Assert.Equal("Wireless Mouse 6B012", model.DeviceName);
             Parameter sensor = Feature(model.Device, 0x2201).Parameters.Single(p => p.Name == "sensor");
             Assert.Equal("200", sensor.OptionalAttributes.Single(a => a.Name == "minDPI").Value);
-            ControlId gesture = Feature(model.Device, 0x1B04).ControlIds.Single(c => c.Id == 0x00C3);
-            Assert.Equal(13, gesture.Task.TaskId);
-            Assert.Contains(gesture.Tasks, t => t.TaskId == 20);
-            Assert.Equal(157, Feature(model.Device, 0x1B04).ControlIds.Single(c => c.Id == 0x00C4).Task.TaskId);
+            List<ControlId> controls = Feature(model.Device, 0x1B04).ControlIds;
+            Assert.Equal(new ushort[] { 0x0052, 0x0053, 0x0056, 0x00C3, 0x00C4 }, controls.Select(c => c.Id));
+            Assert.Equal(new[] { 10, 11, 12, 13, 157 }, controls.Select(c => c.Task.TaskId));
+            Assert.Contains(controls[3].Tasks, t => t.TaskId == 20);
             Assert.Equal(3, Feature(model.Device, 0x6501).Gestures.Single(g => g.Id == 45).Task);
         }
 
