@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using FenleRix.Views;
@@ -20,6 +21,7 @@ namespace FenleRix.Controls
         TextBlock _valueText;
         DockPanel _hints;
         bool _isMovingOnly;
+        bool _isDragging;
 
         protected OptionRow(IDeviceUI ui, ushort featureId, string label)
         {
@@ -55,6 +57,9 @@ namespace FenleRix.Controls
             _valueText = new TextBlock { Text = value.ToString() };
             _slider = new Slider { Minimum = min, Maximum = max, TickFrequency = step, IsSnapToTickEnabled = true, Value = value };
             _slider.ValueChanged += Slider_ValueChanged;
+            // A drag is saved once, when it ends, so the pipe is not flooded while sliding.
+            _slider.AddHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(Slider_DragStarted), true);
+            _slider.AddHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(Slider_DragCompleted), true);
             _hints = new DockPanel();
             TextBlock maxText = new TextBlock { Text = max.ToString() };
             DockPanel.SetDock(maxText, Dock.Right);
@@ -88,6 +93,8 @@ namespace FenleRix.Controls
             if (null != _slider)
             {
                 _slider.ValueChanged -= Slider_ValueChanged;
+                _slider.RemoveHandler(Thumb.DragStartedEvent, new DragStartedEventHandler(Slider_DragStarted));
+                _slider.RemoveHandler(Thumb.DragCompletedEvent, new DragCompletedEventHandler(Slider_DragCompleted));
             }
             if (null != _select)
             {
@@ -113,10 +120,21 @@ namespace FenleRix.Controls
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             _valueText.Text = ((int)_slider.Value).ToString();
-            if (!_isMovingOnly)
+            if (!_isMovingOnly && !_isDragging)
             {
                 Commit((int)_slider.Value);
             }
+        }
+
+        private void Slider_DragStarted(object sender, DragStartedEventArgs e)
+        {
+            _isDragging = true;
+        }
+
+        private void Slider_DragCompleted(object sender, DragCompletedEventArgs e)
+        {
+            _isDragging = false;
+            Commit((int)_slider.Value);
         }
 
         private void Select_SelectionChanged(object sender, SelectionChangedEventArgs e)
