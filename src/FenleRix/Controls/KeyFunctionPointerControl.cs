@@ -31,7 +31,7 @@ namespace FenleRix.Controls
             IsHitTestVisible = false;
             Feature feature = HandlerHelper.Feature(ui, featureId);
             int taskId = PointerType.Hiresvscroll == type
-                ? feature.Gestures.Find(g => 45 == g.Id).Task
+                ? feature.Gestures.Find(g => ThumbwheelHandlerControl.ThumbWheelGestureId == g.Id).Task
                 : feature.ControlIds.Find(c => c.Id == Extensions.TryParseHexStringToInt32(element.Tag as string)).Task.TaskId;
             HandlerHelper.PlaceUnder(this, new TextBlock { Text = HandlerHelper.Text(ui, "Task:" + taskId) }, element);
             BeginAnimation(OpacityProperty, new DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(200)));

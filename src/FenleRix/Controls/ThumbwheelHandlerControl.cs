@@ -12,7 +12,7 @@ namespace FenleRix.Controls
     /// </summary>
     public class ThumbwheelHandlerControl : UserControl
     {
-        const int ThumbWheelGestureId = 45;
+        internal const int ThumbWheelGestureId = 45;
 
         readonly IDeviceUI _ui;
         readonly ushort _featureId;
