@@ -2,7 +2,8 @@
 // that service. It serves the pipe FenleRixMgr to one program at a time, reports its one stand-in device
 // (6b012), answers the program's messages and prints every line it gets, with the saved settings it would
 // send to the hardware. Console lines stand in for what a person does to the hardware:
-// battery <percent>, dpi <value>, depart, arrive, hostinfo.
+// battery <percent>, dpi <value>, depart [<device>], arrive [<device>], hostinfo. Depart and arrive act on
+// 6b012 unless a hex device id is given; another id lets a second device arrive, for "Your devices".
 using System;
 using System.IO;
 using System.IO.Pipes;
@@ -100,10 +101,10 @@ namespace FenleRixMgr
                     Send("DpiShiftUpdated " + Device + " 2201 " + int.Parse(words[1]));
                     break;
                 case "depart":
-                    Send("DeviceDeparted " + Device);
+                    Send("DeviceDeparted " + (words.Length > 1 ? words[1] : Device));
                     break;
                 case "arrive":
-                    Send("DeviceArrived " + Device);
+                    Send("DeviceArrived " + (words.Length > 1 ? words[1] : Device));
                     break;
                 case "hostinfo":
                     Send("DeviceHostInfo " + Device);
