@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using FenleRix.Models;
 using FenleRix.Models.Device;
 using FenleRix.Models.Device.Features;
@@ -61,6 +62,48 @@ namespace FenleRix.Tests
                 DeviceFactory.SerializeDevice(reloaded.Device);
                 Assert.Equal("1000", Feature(new DeviceViewModel(DeviceId).Device, 0x2201).Parameters.Single().Value);
                 Assert.Equal("1000", Feature(reloaded.DefaultDevice, 0x2201).Parameters.Single().Value);
+            }
+            finally
+            {
+                RemoveSavedDevice();
+            }
+        }
+
+        /// <summary>
+        /// The manager reads the saved device on each change, while the program may save the next one
+        /// (a slider moved by the arrow keys saves each step).
+        /// </summary>
+        [Fact]
+        public async System.Threading.Tasks.Task SavingWhileTheManagerReadsTheSavedDeviceFailsNeitherSide()
+        {
+            RemoveSavedDevice();
+            try
+            {
+                Device device = new DeviceViewModel(DeviceId).Device;
+                DeviceFactory.SerializeDevice(device);
+                int reads = 0;
+                using (ManualResetEventSlim saved = new ManualResetEventSlim())
+                {
+                    System.Threading.Tasks.Task manager = System.Threading.Tasks.Task.Run(() =>
+                    {
+                        for (; !saved.IsSet; Interlocked.Increment(ref reads))
+                        {
+                            Assert.Equal(device.Features.Count, new DeviceViewModel(DeviceId).Device.Features.Count);
+                        }
+                    });
+                    try
+                    {
+                        while (Volatile.Read(ref reads) < 300 && !manager.IsCompleted)
+                        {
+                            DeviceFactory.SerializeDevice(device);
+                        }
+                    }
+                    finally
+                    {
+                        saved.Set();
+                    }
+                    await manager;
+                }
             }
             finally
             {

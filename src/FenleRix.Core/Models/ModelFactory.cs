@@ -15,7 +15,8 @@ namespace FenleRix.Models
                 string file = Path.Combine(folder, name + ".xml");
                 if (File.Exists(file))
                 {
-                    using (FileStream stream = File.OpenRead(file))
+                    // Delete is shared, so that a save may put a new file in place while this one is read.
+                    using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete))
                     {
                         return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
                     }

@@ -8,14 +8,25 @@ namespace FenleRix.Models.Device
     {
         /// <summary>
         /// Writes the device to &lt;LocalDataCommon&gt;/&lt;id:x4&gt;/device.xml, where DeviceViewModel looks first.
+        /// The file is written beside it and then put in its place, so the manager, which reads it on each
+        /// change, never meets it open or half written.
         /// </summary>
         public static void SerializeDevice(Device device)
         {
             string folder = Path.Combine(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.LocalDataCommon), device.Id.ToString("x4"));
             Directory.CreateDirectory(folder);
-            using (FileStream stream = File.Create(Path.Combine(folder, "device.xml")))
+            string file = Path.Combine(folder, "device.xml");
+            using (FileStream stream = File.Create(file + ".new"))
             {
                 new XmlSerializer(typeof(Device)).Serialize(stream, device);
+            }
+            if (File.Exists(file))
+            {
+                File.Replace(file + ".new", file, null);
+            }
+            else
+            {
+                File.Move(file + ".new", file);
             }
         }
     }
