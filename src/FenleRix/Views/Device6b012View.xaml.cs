@@ -793,7 +793,7 @@ namespace FenleRix.Views
                         this.Resources.Add(iRef.Key + "Brush", null);
                     }
                 }
-                OnPropertyChanged("KeyboardLogoImageSource");
+                OnPropertyChanged("DeviceLogoImageSource");
             }
             // The lookup key is the imgdata Key plus "Image". Example: a Key of "6b012MouseJapan"
             // supplies "6b012MouseJapanImage". TryFindResource also searches the merged regional
