@@ -16,17 +16,18 @@ namespace FenleRix.Models.Device
             string folder = Path.Combine(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.LocalDataCommon), device.Id.ToString("x4"));
             Directory.CreateDirectory(folder);
             string file = Path.Combine(folder, "device.xml");
-            using (FileStream stream = File.Create(file + ".new"))
+            string written = file + ".new";
+            using (FileStream stream = File.Create(written))
             {
                 new XmlSerializer(typeof(Device)).Serialize(stream, device);
             }
             if (File.Exists(file))
             {
-                File.Replace(file + ".new", file, null);
+                File.Replace(written, file, null);
             }
             else
             {
-                File.Move(file + ".new", file);
+                File.Move(written, file);
             }
         }
     }
