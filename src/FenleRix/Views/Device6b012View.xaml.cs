@@ -482,14 +482,13 @@ namespace FenleRix.Views
 
         public void DeviceHostInfoUpdate()
         {
-            // The as-cast lets handlers that do not implement ITaskHostInfoUpdate be skipped.
-            if( null != _keyOpts && null != _keyOpts as ITaskHostInfoUpdate )
+            if( null != _keyOpts )
             {
-                ( (ITaskHostInfoUpdate)_keyOpts ).TaskHostInfoUpdate();
+                _keyOpts.TaskHostInfoUpdate();
             }            
-            if( null != _gestureControl && null != _gestureControl as ITaskHostInfoUpdate )
+            if( null != _gestureControl )
             {
-                ( (ITaskHostInfoUpdate)_gestureControl ).TaskHostInfoUpdate();
+                _gestureControl.TaskHostInfoUpdate();
             }
 
         }
@@ -828,7 +827,7 @@ namespace FenleRix.Views
         void LoadDeviceModelAsync(MainWindow parent, uint devId)
         {//Pull out of LoadDeviceModel, so it can run async
             DeviceViewModel data = new DeviceViewModel(DeviceId);
-            parent.Actual.Dispatcher.BeginInvoke(new MainWindow.LoadDeviceModelCompletedDelegate(parent.Actual.LoadDeviceModelCompleted), DispatcherPriority.Send, (object)data, (object)(uint)devId);
+            parent.Actual.Dispatcher.BeginInvoke(new MainWindow.LoadDeviceModelCompletedDelegate(parent.Actual.LoadDeviceModelCompleted), DispatcherPriority.Send, data, devId);
         }
 
         private BitmapImage _devImg;
