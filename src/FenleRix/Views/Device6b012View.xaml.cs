@@ -1711,8 +1711,7 @@ namespace FenleRix.Views
             // Right edges align, and the popup sits 6 px above the target. Example: a 100 px wide
             // target and a 60x40 popup give (40, -46).
             CustomPopupPlacement placement = new CustomPopupPlacement(new Point(targetSize.Width - popupSize.Width, -6 - popupSize.Height), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[] { placement };
-            return ttplaces;
+            return new CustomPopupPlacement[] { placement };
         }
 
         public CustomPopupPlacement[] PopupPlacement_RightEdgeAlignBottom(Size popupSize, Size targetSize, Point offset)
@@ -1720,16 +1719,14 @@ namespace FenleRix.Views
             // Right edges align, and the popup sits 6 px below the target. Example: a 100x30
             // target and a 60x40 popup give (40, 36).
             CustomPopupPlacement placement = new CustomPopupPlacement(new Point(targetSize.Width - popupSize.Width, targetSize.Height + 6), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[] { placement };
-            return ttplaces;
+            return new CustomPopupPlacement[] { placement };
         }
 
         public CustomPopupPlacement[] PopupPlacement_LeftEdgeAlignBottom(Size popupSize, Size targetSize, Point offset)
         {
             // The popup sits 2 px left of the target's left edge and 2 px below its bottom.
             CustomPopupPlacement placement = new CustomPopupPlacement(new Point(-2, targetSize.Height + 2), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[] { placement };
-            return ttplaces;
+            return new CustomPopupPlacement[] { placement };
         }
 
         #endregion
