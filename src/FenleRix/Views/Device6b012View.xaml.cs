@@ -1063,7 +1063,7 @@ namespace FenleRix.Views
             bool hasHiresOverride = false;
             foreach (Models.Device.Features.Feature feature in DeviceModel.Device.Features)
             {
-                if (0x1B04 == feature.FeatureId)
+                if (_reprogFeatureId == feature.FeatureId)
                 {
                     foreach (Models.Device.Features.ControlId cid in feature.ControlIds)
                     {
