@@ -1165,7 +1165,7 @@ namespace FenleRix.Views
             if (null == _pointerSpeedChangeTimer)
             {
                 _pointerSpeedChangeTimer = new DispatcherTimer();
-                _pointerSpeedChangeTimer.Tick += new EventHandler(_timer_Tick);
+                _pointerSpeedChangeTimer.Tick += new EventHandler(PointerSpeedChangeTimer_Tick);
                 _pointerSpeedChangeTimer.Interval = TimeSpan.FromMilliseconds(300);
             }
             if (_pointerSpeedChangeTimer.IsEnabled)
@@ -1184,7 +1184,7 @@ namespace FenleRix.Views
         /// first "cur" parameter of feature 0x2205, persists the device and notifies the manager,
         /// once per burst of changes.
         /// </summary>
-        private void _timer_Tick(object sender, EventArgs e)
+        private void PointerSpeedChangeTimer_Tick(object sender, EventArgs e)
         {
             foreach (Models.Device.Features.Feature feature in DeviceModel.Device.Features)
             {
